@@ -150,6 +150,19 @@ namespace DTweet.Helpers
             return text.ResolveLinks();
         }
 
+        /// <summary>
+        /// Turns the links in a formatted message into anchors, with the "_" that <see cref="HandleAllThings"/>
+        /// kept as "%%" inside them.
+        /// </summary>
+        public static string ResolveLinks(this string text)
+        {
+            return Regex.Replace(text, @"(http://|https://|www\.)[A-Z0-9.-:]{2,}\.[0-9A-Z?;~&#=\-_%\./]{5,}", link =>
+            {
+                string url = link.Value.Replace("%%", "_");
+                return "<a href=\"" + (url.StartsWith("www.") ? "http://" + url : url) + "\">" + url + "</a>";
+            }, RegexOptions.IgnoreCase);
+        }
+
         public static string ReplaceAll(this string inputString) // Formate Text!
         {
             inputString = inputString.Replace("*", "-b-");
@@ -270,7 +283,7 @@ namespace DTweet.Helpers
                     circleMembersCount = circleMembers.Split(',').Distinct().Count();
                 }
 
-                circleMembers = (!string.IsNullOrWhiteSpace(circleMembers) ? circleMembers.GetCircleMembersNames(db) : "No members").Truncate(50);
+                circleMembers = (!string.IsNullOrWhiteSpace(circleMembers) ? db.GetCircleMembersNames(circleMembers) : "No members").Truncate(50);
             }
 
             return new CircleInfoHelper
