@@ -86,13 +86,12 @@ namespace DTweet.Helpers
                 // because an empty circle may still hold leftover text.
                 if (targetCircle.MembersCount > 0 && targetCircle.Members.Contains(userToken))
                 {
-                    // A non-leading token is removed together with the comma before it. A leading
-                    // token is removed alone, so its trailing comma stays and the list starts with
-                    // ",".
+                    // A non-leading token is removed together with the comma before it, a leading
+                    // token together with the comma after it.
                     if (!targetCircle.Members.StartsWith(userToken))
                         targetCircle.Members = targetCircle.Members.Replace("," + userToken, "");
                     else
-                        targetCircle.Members = targetCircle.Members.Replace(userToken, "");
+                        targetCircle.Members = targetCircle.Members.Replace(userToken, "").TrimStart(',');
 
                     targetCircle.MembersCount--;
                     ResultHelper.InCircle = false;
@@ -133,10 +132,10 @@ namespace DTweet.Helpers
         {
             try
             {
-                // The name lookup is not limited to the current user, so a circle owned by anyone
-                // can match. Circles take precedence over user names.
+                // A circle name is looked up among the current user's own circles. Circles take
+                // precedence over user names.
                 Circle targetCircle = db.Circles
-                          .Where(c => c.Name == input)
+                          .Where(c => c.Name == input && c.UserToken == Static.CurrentUser.UniqueToken)
                           .FirstOrDefault();
                 Account targetProfile;
 

@@ -13,7 +13,7 @@ namespace DTweet.Helpers
             string allMembers = "";
 
             if (users != "NoUser")
-                allMembers = users.Substring(0, users.Length - 1);
+                allMembers = users;
 
             if (circles == "Public")
                 allMembers = "AllUsers";
@@ -21,8 +21,8 @@ namespace DTweet.Helpers
             {
                 string[] getCircles = circles.Split(',');
 
-                // Circle member lists are appended after the individual users, each followed by a
-                // comma; a token listed by two sources appears twice in SharedTo.
+                // The users' tokens keep their trailing comma, and each circle's member list is
+                // appended followed by a comma; a token listed by two sources appears twice in SharedTo.
                 allMembers = getCircles.Select(s => db.Circles.FirstOrDefault(c => c.Token == s)).Where(circle => circle != null && circle.MembersCount > 0).Aggregate(allMembers, (current, circle) => current + (circle.Members + ","));
 
                 if (allMembers.EndsWith(","))
