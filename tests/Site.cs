@@ -38,7 +38,8 @@ namespace DTweet.Tests
             for (int i = 0; ; i++)
             {
                 try { if (visitor.Get("feed").StatusCode == HttpStatusCode.OK) break; }
-                catch (HttpRequestException) { if (i > 120) throw; }
+                catch (AggregateException) { }
+                if (i > 120) throw new InvalidOperationException("The site did not start on " + Address);
                 Thread.Sleep(500);
             }
         }
