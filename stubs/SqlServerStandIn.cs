@@ -7,7 +7,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
@@ -204,11 +203,10 @@ namespace DTweet.Stubs
             while ((top = Regex.Match(sql, @"SELECT TOP \(([^)]+)\)")).Success)
             {
                 int end = ClosingParenthesis(sql, top.Index);
-                if (end < 0) end = sql.IndexOf(';', top.Index) >= 0 ? sql.IndexOf(';', top.Index) : sql.Length;
-                var rewritten = new StringBuilder(sql.Substring(0, top.Index)).Append("SELECT")
-                    .Append(sql, top.Index + top.Length, end - top.Index - top.Length)
-                    .Append(" LIMIT ").Append(top.Groups[1].Value).Append(sql.Substring(end));
-                sql = rewritten.ToString();
+                if (end < 0) end = sql.IndexOf(';', top.Index);
+                if (end < 0) end = sql.Length;
+                sql = sql.Substring(0, top.Index) + "SELECT" + sql.Substring(top.Index + top.Length, end - top.Index - top.Length)
+                    + " LIMIT " + top.Groups[1].Value + sql.Substring(end);
             }
             return sql;
         }

@@ -35,8 +35,8 @@ namespace DTweet.Helpers
                     FullName = fullName,
                     Password = password,
                     Gravatar = gravatar,
-                    UniqueToken = UniqueToken(db, 8, t => a => a.UniqueToken == t),
-                    LoginToken = UniqueToken(db, 16, t => a => a.LoginToken == t)
+                    UniqueToken = UniqueToken(db, 8),
+                    LoginToken = UniqueToken(db, 16)
                 };
 
                 db.Accounts.InsertOnSubmit(account);
@@ -102,14 +102,13 @@ namespace DTweet.Helpers
             Static.ValidReqeust(account);
         }
 
-        private static string UniqueToken(DTweetDataContext db, int length,
-            Func<string, System.Linq.Expressions.Expression<Func<Account, bool>>> sameToken)
+        private static string UniqueToken(DTweetDataContext db, int length)
         {
             string token;
             do
             {
                 token = RandomNumbers.GetRandomNumbers(length);
-            } while (db.Accounts.Any(sameToken(token)));
+            } while (db.Accounts.Any(a => a.UniqueToken == token || a.LoginToken == token));
 
             return token;
         }
