@@ -18,6 +18,12 @@ namespace DTweet.Controllers
             _db.ValidateCookie(0);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) _db.Dispose();
+            base.Dispose(disposing);
+        }
+
         public ActionResult Homepage(int? pageNumber = 0)
         {      
             ViewBag.PageNumber = pageNumber;

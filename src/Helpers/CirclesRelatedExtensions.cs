@@ -151,8 +151,7 @@ namespace DTweet.Helpers
                                   .Where(a => a.UserName == input
                                     || a.FullName == input)
                                   .FirstOrDefault();
-                    // A match on the current user's own account leaves IsUser and UserToken with
-                    // whatever values they already had.
+                    // A match on the current user's own account counts as no user.
                     if (targetProfile != null)
                     {
                         Account currentUser = Static.CurrentUser;
@@ -162,6 +161,8 @@ namespace DTweet.Helpers
                             ResultHelper.UserToken = targetProfile.UniqueToken;
                             ResultHelper.UserFullName = targetProfile.FullName;
                         }
+                        else
+                            ResultHelper.IsUser = false;
                     }
                     else
                         ResultHelper.IsUser = false;
@@ -345,8 +346,8 @@ namespace DTweet.Helpers
             try
             {
                 // The circle is found by token only, and ownership is checked separately so a
-                // different error message can be given. The new name is not checked for
-                // duplicates, unlike in CreateCircle.
+                // different error message can be given. As in CreateCircle, the new name must not
+                // be one of the owner's other circles.
                 Circle circle = db.Circles.Where(c => c.Token == circleToken)
                                           .FirstOrDefault();
                 if (circle == null)
@@ -354,6 +355,9 @@ namespace DTweet.Helpers
 
                 if (circle.UserToken != Static.CurrentUser.UniqueToken)
                     throw new Exception("You are not the owner of this circle!");
+
+                if (db.Circles.Any(c => c.Name == circleName && c.UserToken == circle.UserToken && c.Token != circleToken))
+                    throw new Exception("Duplicate names are not allowed for circles.");
 
                 circle.Name = circleName;
 

@@ -63,7 +63,7 @@ namespace DTweet.Helpers
         /// <returns>A boolean!</returns>
         public static bool IsEmail(this string email)
         {
-            var wordsRegex = new Regex(@"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+            var wordsRegex = new Regex(@"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
             return wordsRegex.IsMatch(email);
         }
 
@@ -114,9 +114,9 @@ namespace DTweet.Helpers
             var day = dateToConvert.Day.ToString(CultureInfo.InvariantCulture);
             if (day.Length == 1) day = "0" + day;
 
-            string time = dateToConvert.ToLongTimeString();
+            string time = dateToConvert.ToString("H:mm:ss", CultureInfo.InvariantCulture);
             if (dateToConvert.Hour.ToString(CultureInfo.InvariantCulture).Length == 1) time = "0" + time;
-            return year + "/" + month + "/" + day + "T" + time;
+            return year + "-" + month + "-" + day + "T" + time;
         }
 
         public static string ToNumbers(this string numbers)
