@@ -152,17 +152,11 @@ namespace DTweet.Helpers
                                     || a.FullName == input)
                                   .FirstOrDefault();
                     // A match on the current user's own account counts as no user.
-                    if (targetProfile != null)
+                    if (targetProfile != null && targetProfile.UniqueToken != Static.CurrentUser.UniqueToken)
                     {
-                        Account currentUser = Static.CurrentUser;
-                        if (targetProfile.UniqueToken != currentUser.UniqueToken)
-                        {
-                            ResultHelper.IsUser = true;
-                            ResultHelper.UserToken = targetProfile.UniqueToken;
-                            ResultHelper.UserFullName = targetProfile.FullName;
-                        }
-                        else
-                            ResultHelper.IsUser = false;
+                        ResultHelper.IsUser = true;
+                        ResultHelper.UserToken = targetProfile.UniqueToken;
+                        ResultHelper.UserFullName = targetProfile.FullName;
                     }
                     else
                         ResultHelper.IsUser = false;
