@@ -34,10 +34,8 @@ namespace DTweet.Helpers
         public static string[] SplitString(this string original)
         {
             if (string.IsNullOrEmpty(original)) return new string[0];
-            var keyWords = original.Split(' ');
-            return keyWords.Select(piece => new { piece, trimmed = piece.Trim() })
-                .Where(t => !string.IsNullOrEmpty(t.trimmed))
-                .Select(t => t.trimmed).ToArray();
+            return original.Split(' ').Select(piece => piece.Trim())
+                .Where(piece => !string.IsNullOrEmpty(piece)).ToArray();
         }
 
         public static string Validate(this string value) // This function is used for decoding escaped characters!
@@ -166,11 +164,9 @@ namespace DTweet.Helpers
         public static string ReplaceAll(this string inputString) // Formate Text!
         {
             inputString = inputString.Replace("*", "-b-");
-            string original = inputString;
             string[] startKeywords = { "-b-", "_", "t-", "code-" }, endKeywords = { "-b-", "_", "-t", "-code" };
             string[] startTags = { "<b>", "<i>", "<h2 class=\"tweet-title\">", "<pre>" }, endTags = { "</b>", "</i>", "</h2>", "</pre>" };
-            inputString = original.Replace(startKeywords, endKeywords, startTags, endTags);
-            return inputString;
+            return inputString.Replace(startKeywords, endKeywords, startTags, endTags);
         }
 
         /// <summary>
@@ -193,13 +189,11 @@ namespace DTweet.Helpers
 
         public static string HandleAllThings(this string input) // Format Post Text/Body!
         {
-            var object_RegExp = new Regex(@"((http://|https://|www\.)([A-Z0-9.-:]{2,})\.[0-9A-Z?;~&#=\-_\./]{5,})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-            MatchCollection matchCollection = object_RegExp.Matches(input);
-            foreach (Match left in matchCollection)
+            var linkRegex = new Regex(@"((http://|https://|www\.)([A-Z0-9.-:]{2,})\.[0-9A-Z?;~&#=\-_\./]{5,})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            foreach (Match link in linkRegex.Matches(input))
             {
                 //-- to do that, simply check for "_" and replace it with "%%"!
-                string leftValue = left.Value.Replace("_", "%%");
-                input = input.Replace(left.Value, leftValue);
+                input = input.Replace(link.Value, link.Value.Replace("_", "%%"));
             }
 
             //-- check pre line-break
@@ -211,8 +205,7 @@ namespace DTweet.Helpers
         #region [PUBLIC] Get Circles Info [From/For A Particular User Account]
         public static CircleInfoHelper GetOtherUsersWhoCircledHim(this DTweetDataContext db, string userToken)
         {
-            var get_other_users = true;
-            return db.GetUsersFromHisCircles(userToken, get_other_users);
+            return db.GetUsersFromHisCircles(userToken, isGetOtherUsersWhoCircledHim: true);
         }
 
         /// <summary>
@@ -365,9 +358,9 @@ namespace DTweet.Helpers
             tweetMessage = tweetMessage.ResolveForTitleAndDescription();
 
             var regExp = new Regex("t-(.*?)-t");
-            MatchCollection temp = regExp.Matches(tweetMessage);
+            MatchCollection titleMatches = regExp.Matches(tweetMessage);
 
-            return temp.Count > 0 ? temp[0].Groups[1].Value.RemoveUnnecessaryStuff().Replace("-", "").Trim() :
+            return titleMatches.Count > 0 ? titleMatches[0].Groups[1].Value.RemoveUnnecessaryStuff().Replace("-", "").Trim() :
                 tweetMessage.RemoveUnnecessaryStuff().Replace("-", "").Trim().Truncate(65, false);
         }
 
