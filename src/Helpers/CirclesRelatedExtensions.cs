@@ -17,8 +17,7 @@ namespace DTweet.Helpers
             // may use the same circle name.
             if (db.Circles.Where(c => (c.Name == circleName && c.UserToken == Static.CurrentUser.UniqueToken)).FirstOrDefault() != null)
             {
-                string result = "Duplicate names are not allowed for circles.";
-                ErrorsHelper.AlertForError(result);
+                ErrorsHelper.AlertForError("Duplicate names are not allowed for circles.");
                 return;
             }
 
@@ -137,7 +136,6 @@ namespace DTweet.Helpers
                 Circle targetCircle = db.Circles
                           .Where(c => c.Name == input && c.UserToken == Static.CurrentUser.UniqueToken)
                           .FirstOrDefault();
-                Account targetProfile;
 
                 if (targetCircle != null)
                 {
@@ -147,7 +145,7 @@ namespace DTweet.Helpers
                 }
                 else
                 {
-                    targetProfile = db.Accounts
+                    Account targetProfile = db.Accounts
                                   .Where(a => a.UserName == input
                                     || a.FullName == input)
                                   .FirstOrDefault();
@@ -174,12 +172,12 @@ namespace DTweet.Helpers
         {
             // Distinct() drops repeated tokens, so a member listed twice is named once. An empty
             // list yields one empty token, which finds no account and is skipped.
-            var firstMembers = circleMembers.Split(',').Distinct();
+            var memberTokens = circleMembers.Split(',').Distinct();
 
             string memberNames = "";
-            foreach (var mem in firstMembers)
+            foreach (var memberToken in memberTokens)
             {
-                Account user = mem.GetAccountByUserToken(db);
+                Account user = memberToken.GetAccountByUserToken(db);
                 if (user != null)
                     memberNames += user.FullName + ", ";
             }
@@ -205,8 +203,7 @@ namespace DTweet.Helpers
             Account user = db.Accounts.Where(a => a.UniqueToken == userToken).FirstOrDefault();
             if (user == null)
             {
-                string result = "Invalid user token detected. Please refresh the page and try again.";
-                ErrorsHelper.AlertForError(result);
+                ErrorsHelper.AlertForError("Invalid user token detected. Please refresh the page and try again.");
                 return;
             }
 
@@ -220,8 +217,7 @@ namespace DTweet.Helpers
             // with an empty message.
             if (circle == null || circle.MembersCount <= 0)
             {
-                string result = "";
-                ErrorsHelper.AlertForError(result);
+                ErrorsHelper.AlertForError("");
                 return;
             }
 
@@ -318,11 +314,10 @@ namespace DTweet.Helpers
                     circleMembers = circleMembers.Substring(0, circleMembers.Length - 1);
                     // Tokens keeps the raw stored list. It can hold tokens whose accounts were not
                     // found, so it may not line up one-to-one with Members.
-                    var tokens = circle.Members;
                     return new CircleMembers()
                     {
                         Members = circleMembers,
-                        Tokens = tokens
+                        Tokens = circle.Members
                     };
 
                 }

@@ -19,11 +19,11 @@ namespace DTweet.Helpers
                 allMembers = "AllUsers";
             else
             {
-                string[] getCircles = circles.Split(',');
+                string[] circleTokens = circles.Split(',');
 
                 // The users' tokens keep their trailing comma, and each circle's member list is
                 // appended followed by a comma; a token listed by two sources appears twice in SharedTo.
-                allMembers = getCircles.Select(s => db.Circles.FirstOrDefault(c => c.Token == s)).Where(circle => circle != null && circle.MembersCount > 0).Aggregate(allMembers, (current, circle) => current + (circle.Members + ","));
+                allMembers = circleTokens.Select(s => db.Circles.FirstOrDefault(c => c.Token == s)).Where(circle => circle != null && circle.MembersCount > 0).Aggregate(allMembers, (current, circle) => current + (circle.Members + ","));
 
                 if (allMembers.EndsWith(","))
                     allMembers = allMembers.Substring(0, allMembers.Length - 1);
