@@ -290,7 +290,7 @@ namespace DTweet.Controllers
                                      {
                                          Name = c.Name,
                                          MembersCount = c.MembersCount,
-                                         InThisCircle = c.MembersCount > 0 && c.Members.Contains(userToken) ? true : false
+                                         InThisCircle = c.MembersCount > 0 && c.Members.Contains(userToken)
                                      });
             return Json(circles);
         }

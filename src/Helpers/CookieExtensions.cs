@@ -22,15 +22,14 @@ namespace DTweet.Helpers
         /// </param>
         public static void RemoveCookie(this string loginToken)
         {
-            var cookieName = CookieToken;
             HttpRequest request = HttpContext.Current.Request;
             HttpResponse response = HttpContext.Current.Response;
-            if (request.Cookies[cookieName] == null) return;
+            if (request.Cookies[CookieToken] == null) return;
             //-- [START] [Remove Old Cookie]
-            response.Cookies.Remove(cookieName);
-            var old = new HttpCookie(cookieName) { Expires = DateTime.Now.AddDays(-10) };
+            response.Cookies.Remove(CookieToken);
+            var old = new HttpCookie(CookieToken) { Expires = DateTime.Now.AddDays(-10) };
             response.Cookies.Add(old);
-            response.Cookies[cookieName].HttpOnly = true;
+            response.Cookies[CookieToken].HttpOnly = true;
             //-- [END] [Remove Old Cookie]
         }
 
@@ -50,10 +49,7 @@ namespace DTweet.Helpers
         /// </param>
         public static void AddCookie(this string loginToken)
         {
-            loginToken = loginToken.ToText();
-            string name = CookieToken;
-            string value = loginToken;
-            AddOrRemove(name, value);
+            AddOrRemove(CookieToken, loginToken.ToText());
         }
 
         private static void AddOrRemove(string cookieName, string cookieValue)
